@@ -1,0 +1,407 @@
+using System;
+using System.Windows.Forms;
+using System.Text.RegularExpressions;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using Microsoft.Win32;
+using MSHTML;
+
+namespace MiniFeedBHO
+{
+
+    public enum PostType
+    {
+        Unknown = 0,
+        Photos,
+        Events,
+        Group,
+        Network,
+        Wall,
+        Relationship,
+        Mobile,
+        Friends,
+        Interests,
+        News,
+        Status,
+        Tagging
+    }
+
+    
+    [ClassInterface(ClassInterfaceType.None)]
+    [Guid("69838AD0-3DDE-11DB-8AF6-B622A1EF5492")]
+    [ComVisible(true)]
+    [ProgId("MiniFeedBHO.BrowserMonitor")]
+
+    public partial class MiniFeed : IMiniFeed, IObjectWithSite
+    {
+        private const int E_FAIL = unchecked((int)0x80004005);
+        private const int E_NOINTERFACE = unchecked((int)0x80004002);
+
+        public static string guid = "{69838AD0-3DDE-11DB-8AF6-B622A1EF5492}";
+
+        private bool blankAllNewsFeed = false, hideOtherMiniFeeds = false;
+
+        protected SHDocVw.IWebBrowser2 m_pIWebBrowser2 = null;
+        protected SHDocVw.DWebBrowserEvents2_Event m_pDWebBrowserEvents2 = null;
+
+        private bool[] display = new bool[13];
+        private bool clearMiniFeedEntries = true;
+
+        private Regex regexFaceBookUrl = new Regex(@"^http://[^/]+facebook.com", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private Regex regexProfileUrl = new Regex(@"facebook.com/profile", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private Regex regexHome = new Regex(@"facebook.com/home", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private Regex regexStory = new Regex(@"^story_(\d+)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private Regex regexMyProfile = new Regex(@"Profile \(This is you\)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private Regex reGetPostType = new Regex(@"<a[^>]+href=""[^""]+\?filter=(\d+)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+        [System.Runtime.InteropServices.DllImport("user32")]
+        private static extern int SetParent(int hWndChild, int hWndNewParent);
+
+        public MiniFeed()
+        {
+            for (int i = 0; i < this.display.Length; i++)
+            {
+                this.display[i] = true;
+            }
+        }
+       
+        protected void DocumentComplete(object pDisp, ref object objURL)
+        {    	
+			try
+			{
+			    if (Object.Equals(m_pIWebBrowser2, pDisp))
+			    {
+                    IHTMLDocument3 doc;
+                    string docURL = (string)objURL;
+
+                    if (this.regexFaceBookUrl.IsMatch(docURL))
+                    {
+                        this.LoadOptionsData();
+
+                        doc = (IHTMLDocument3)m_pIWebBrowser2.Document;
+
+                        if (this.regexHome.IsMatch(docURL))
+                        {
+                            IHTMLElement divHomeMain = doc.getElementById("home_main");
+
+                            if (divHomeMain != null)
+                            {
+                                if (this.blankAllNewsFeed)
+                                {
+                                    divHomeMain.style.display = "none";
+                                }
+                                else
+                                {
+                                    this.FilterNewsFeed(doc);
+                                }
+
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(divHomeMain);
+                                divHomeMain = null;
+                            }
+                        }
+
+                        if (regexProfileUrl.IsMatch(docURL))
+                        {
+                            bool isMyProfile = false;
+                            IHTMLElementCollection heading = doc.getElementsByTagName("h1");
+
+                            if (heading != null)
+                            {
+                                for (int i = 0; i < heading.length; i++)
+                                {
+                                    IHTMLElement idHeading = (IHTMLElement)heading.item(i, i);
+
+                                    if (regexMyProfile.IsMatch(idHeading.innerText))
+                                    {
+                                        isMyProfile = true;
+                                    }
+
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(idHeading);
+                                    idHeading = null;
+                                }
+
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(heading);
+                                heading = null;
+                            }
+
+                            if (isMyProfile && this.clearMiniFeedEntries)
+                            {
+                                IHTMLElementCollection divs = doc.getElementsByTagName("div");
+
+                                if (divs != null)
+                                {
+                                    List<string> matches = new List<string>();
+
+                                    for (int i = 0; i < divs.length; i++)
+                                    {
+                                        IHTMLElement div = (IHTMLElement)divs.item(i, i);
+
+                                        if ((div.id != null) && this.regexStory.IsMatch(div.id))
+                                        {
+                                            string number = this.regexStory.Match(div.id).Groups[1].Value;
+
+                                            matches.Add(number);
+                                        }
+
+                                        System.Runtime.InteropServices.Marshal.ReleaseComObject(div);
+                                        div = null;
+                                    }
+
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(divs);
+                                    divs = null;
+
+                                    if (matches.Count > 0)
+                                    {
+                                        string lang = "JavaScript";
+
+                                        foreach (string match in matches)
+                                        {
+                                            try
+                                            {
+                                                ((IHTMLDocument2)doc).parentWindow.execScript("minifeed_hide_click('" + match + "');", lang);
+                                            }
+                                            catch (Exception error)
+                                            {
+                                                MessageBox.Show(error.Message);
+                                            }                                            
+                                        }
+                                    }
+                                }
+                            }
+                            else if (this.hideOtherMiniFeeds)
+                            {
+                                IHTMLElement div = doc.getElementById("minifeed");
+
+                                if (div != null)
+                                {
+                                    div.style.display = "none";
+
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(div);
+                                    div = null;
+                                }
+                            }
+                        }
+
+                        if (doc != null)
+                        {
+                            System.Runtime.InteropServices.Marshal.ReleaseComObject(doc);
+                            doc = null;
+                        }
+                    }
+			    }
+			}
+			catch(Exception eX)
+			{
+                MessageBox.Show(eX.ToString());
+				Release();
+			    System.Runtime.InteropServices.Marshal.ThrowExceptionForHR(E_FAIL);
+			}
+        }
+
+        private void FilterNewsFeed(IHTMLDocument3 doc)
+        { 
+            List<IHTMLElement> toHide = new List<IHTMLElement>();
+            IHTMLElementCollection divs = doc.getElementsByTagName("div");
+
+            if (divs != null)
+            {
+                for (int i = 0; i < divs.length; i++)
+                {
+                    IHTMLElement div = (IHTMLElement)divs.item(i, i);
+
+                    if ((div.className != null) && (div.className.Contains("feed_item")) )
+                    {
+                        toHide.Add(div);
+                    }
+
+                    div = null;
+                }
+
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(divs);
+                divs = null;
+
+                foreach (IHTMLElement div in toHide)
+                {
+                    IHTMLElementCollection children = (IHTMLElementCollection)div.children;
+                    int postType = 0;
+
+                    for (int i = 0; i < children.length; i++)
+                    {
+                        IHTMLElement child = (IHTMLElement)children.item(i, i);
+
+                        if ((child.className != null) && child.className.Contains("feed_icon"))
+                        {
+                            int id;
+
+                            if (Int32.TryParse(this.reGetPostType.Match(child.innerHTML).Groups[1].Value, out id))
+                            {
+                                if ((id > 0) && (id <= 12))
+                                {
+                                    postType = id;
+                                    break;
+                                }
+                            }                            
+                        }
+                    }
+
+                    if (!this.display[postType])
+                    {
+                        div.style.display = "none";
+                    }
+                }
+            }
+        }
+
+        protected void OnQuit()
+        {
+        	try
+        	{
+        		Release();
+        	}
+        	catch
+        	{
+        	}
+        }
+
+        public static void ShowOptions()
+        {
+            Registry.CurrentUser.CreateSubKey("Software").SetValue("minifeedexec", "hi");
+		}
+
+        //IObjectWithSite
+        public object GetSite(ref Guid riid)
+        {
+            object site = null;
+            if (m_pIWebBrowser2 != null)
+            {
+                IntPtr punk = IntPtr.Zero;
+                IntPtr ptrSite = System.Runtime.InteropServices.Marshal.GetIUnknownForObject(m_pIWebBrowser2);
+
+                System.Runtime.InteropServices.Marshal.QueryInterface(ptrSite, ref riid, out punk);
+
+                System.Runtime.InteropServices.Marshal.Release(ptrSite);
+                System.Runtime.InteropServices.Marshal.Release(ptrSite);
+
+                if (!punk.Equals(IntPtr.Zero))
+                {
+                	site = punk;
+                }
+                else
+                {
+                    Release();
+                    System.Runtime.InteropServices.Marshal.ThrowExceptionForHR(E_NOINTERFACE);                    
+                }
+            }
+            else
+            {
+                Release();
+                System.Runtime.InteropServices.Marshal.ThrowExceptionForHR(E_FAIL);                
+            }
+            return site;
+        }
+
+        protected void Release()
+        {
+            if (m_pIWebBrowser2 != null)
+            {
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_pIWebBrowser2);
+                m_pIWebBrowser2 = null;
+            }
+
+            if (m_pDWebBrowserEvents2 != null)
+            {
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_pDWebBrowserEvents2);
+                m_pDWebBrowserEvents2 = null;
+			}
+        }
+        
+        [System.Runtime.InteropServices.ComRegisterFunction]
+        public static void Register(Type t)
+        {
+            RegistryKey rk = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Browser Helper Objects");
+            RegistryKey rk1 = rk.CreateSubKey(guid);
+        }
+
+        [System.Runtime.InteropServices.ComUnregisterFunction]
+        public static void Unregister(Type t)
+        {
+            RegistryKey rk = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Browser Helper Objects");
+            rk.DeleteSubKey(guid, false);
+        }
+
+        public void LoadOptionsData()
+        {
+            try
+            {
+                RegistryKey rk = Registry.CurrentUser.OpenSubKey("Software\\MiniFeedBHO", true);
+
+                this.clearMiniFeedEntries = this.RegRead(rk, "ClearMiniFeed", true);
+
+                this.display[(int)PostType.Photos] = this.RegRead(rk, "ShowPhotos", true);
+                this.display[(int)PostType.Events] = this.RegRead(rk, "ShowEvents", true);
+                this.display[(int)PostType.Friends] = this.RegRead(rk, "ShowFriends", true);
+                this.display[(int)PostType.Group] = this.RegRead(rk, "ShowGroups", true);
+                this.display[(int)PostType.Interests] = this.RegRead(rk, "ShowInterests", true);
+                this.display[(int)PostType.Mobile] = this.RegRead(rk, "ShowMobile", true);
+                this.display[(int)PostType.Network] = this.RegRead(rk, "ShowNetwork", true);
+                this.display[(int)PostType.News] = this.RegRead(rk, "ShowNews", true);
+                this.display[(int)PostType.Relationship] = this.RegRead(rk, "ShowRelationships", true);
+                this.display[(int)PostType.Status] = this.RegRead(rk, "ShowStatus", true);
+                this.display[(int)PostType.Tagging] = this.RegRead(rk, "ShowTagging", true);
+                this.display[(int)PostType.Wall] = this.RegRead(rk, "ShowWallPosts", true);
+
+                this.blankAllNewsFeed = this.RegRead(rk, "HideNewsFeed", false);
+                this.hideOtherMiniFeeds = this.RegRead(rk, "HideMiniFeeds", false);
+            }
+            catch (Exception)
+            {
+                this.SaveOptionsData();
+            }
+        }
+
+        private bool RegRead(RegistryKey rk, string value, bool defaultValue)
+        {
+            int intValue;
+
+            if (!Int32.TryParse(rk.GetValue(value, defaultValue).ToString(), out intValue))
+            {
+                return defaultValue;
+            }
+
+            if (intValue == 0)
+            {
+                return false;
+            }
+
+            return true;
+        }
+
+        public void SaveOptionsData()
+        {
+            try
+            {
+                RegistryKey rk = Registry.CurrentUser.CreateSubKey(@"Software\MiniFeedBHO");
+
+                rk.SetValue("ClearMiniFeed", this.clearMiniFeedEntries, RegistryValueKind.DWord);
+
+                rk.SetValue("ShowPhotos", this.display[(int)PostType.Photos], RegistryValueKind.DWord);
+                rk.SetValue("ShowEvents", this.display[(int)PostType.Events], RegistryValueKind.DWord);
+                rk.SetValue("ShowFriends", this.display[(int)PostType.Friends], RegistryValueKind.DWord);
+                rk.SetValue("ShowGroups", this.display[(int)PostType.Group], RegistryValueKind.DWord);
+                rk.SetValue("ShowInterests", this.display[(int)PostType.Interests], RegistryValueKind.DWord);
+                rk.SetValue("ShowMobile", this.display[(int)PostType.Mobile], RegistryValueKind.DWord);
+                rk.SetValue("ShowNetwork", this.display[(int)PostType.Network], RegistryValueKind.DWord);
+                rk.SetValue("ShowNews", this.display[(int)PostType.News], RegistryValueKind.DWord);
+                rk.SetValue("ShowRelationships", this.display[(int)PostType.Relationship], RegistryValueKind.DWord);
+                rk.SetValue("ShowStatus", this.display[(int)PostType.Status], RegistryValueKind.DWord);
+                rk.SetValue("ShowTagging", this.display[(int)PostType.Tagging], RegistryValueKind.DWord);
+                rk.SetValue("ShowWallPosts", this.display[(int)PostType.Wall], RegistryValueKind.DWord);
+
+                rk.SetValue("HideNewsFeed", this.blankAllNewsFeed, RegistryValueKind.DWord);
+                rk.SetValue("HideMiniFeeds", this.hideOtherMiniFeeds, RegistryValueKind.DWord);                  
+            }
+            catch
+            {}
+        }
+    }  
+}
