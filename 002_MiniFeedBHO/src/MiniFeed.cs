@@ -266,9 +266,95 @@ namespace MiniFeedBHO
         public static void ShowOptions()
         {
             Registry.CurrentUser.CreateSubKey("Software").SetValue("minifeedexec", "hi");
+
+            MiniFeed miniFeed = new MiniFeed();
+            miniFeed.LoadOptionsData();
+
+            using (Form form = new Form())
+            {
+                FlowLayoutPanel panel = new FlowLayoutPanel();
+                panel.FlowDirection = FlowDirection.TopDown;
+                panel.AutoSize = true;
+                form.Controls.Add(panel);
+                form.Text = "MiniFeed Options";
+                form.AutoSize = true;
+                form.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+                form.FormBorderStyle = FormBorderStyle.FixedDialog;
+                form.MaximizeBox = false;
+                form.MinimizeBox = false;
+
+                CheckBox clearMiniFeed = AddCheckBox(panel, "Clear my Mini-Feed", miniFeed.clearMiniFeedEntries);
+                CheckBox[] show = new CheckBox[miniFeed.display.Length];
+
+                for (int i = (int)PostType.Photos; i <= (int)PostType.Tagging; i++)
+                {
+                    show[i] = AddCheckBox(panel, "Show " + (PostType)i, miniFeed.display[i]);
+                }
+
+                CheckBox hideNewsFeed = AddCheckBox(panel, "Hide the whole News Feed", miniFeed.blankAllNewsFeed);
+                CheckBox hideMiniFeeds = AddCheckBox(panel, "Hide other people's Mini-Feeds", miniFeed.hideOtherMiniFeeds);
+
+                Button ok = new Button();
+                ok.Text = "OK";
+                ok.DialogResult = DialogResult.OK;
+                panel.Controls.Add(ok);
+                form.AcceptButton = ok;
+
+                Button cancel = new Button();
+                cancel.Text = "Cancel";
+                cancel.DialogResult = DialogResult.Cancel;
+                panel.Controls.Add(cancel);
+                form.CancelButton = cancel;
+
+                if (form.ShowDialog() == DialogResult.OK)
+                {
+                    miniFeed.clearMiniFeedEntries = clearMiniFeed.Checked;
+
+                    for (int i = (int)PostType.Photos; i <= (int)PostType.Tagging; i++)
+                    {
+                        miniFeed.display[i] = show[i].Checked;
+                    }
+
+                    miniFeed.blankAllNewsFeed = hideNewsFeed.Checked;
+                    miniFeed.hideOtherMiniFeeds = hideMiniFeeds.Checked;
+                    miniFeed.SaveOptionsData();
+                }
+            }
 		}
 
+        private static CheckBox AddCheckBox(Control panel, string text, bool isChecked)
+        {
+            CheckBox checkBox = new CheckBox();
+            checkBox.Text = text;
+            checkBox.Checked = isChecked;
+            checkBox.AutoSize = true;
+            panel.Controls.Add(checkBox);
+            return checkBox;
+        }
+
         //IObjectWithSite
+        public void SetSite(object pUnkSite)
+        {
+            if (pUnkSite != null)
+            {
+                this.m_pIWebBrowser2 = pUnkSite as SHDocVw.IWebBrowser2;
+                this.m_pDWebBrowserEvents2 = pUnkSite as SHDocVw.DWebBrowserEvents2_Event;
+
+                if ((this.m_pIWebBrowser2 == null) || (this.m_pDWebBrowserEvents2 == null))
+                {
+                    Release();
+                    System.Runtime.InteropServices.Marshal.ThrowExceptionForHR(E_NOINTERFACE);
+                }
+
+                this.m_pDWebBrowserEvents2.DocumentComplete += this.DocumentComplete;
+                this.m_pDWebBrowserEvents2.OnQuit += this.OnQuit;
+            }
+            else
+            {
+                Release();
+            }
+        }
+
         public object GetSite(ref Guid riid)
         {
             object site = null;

@@ -1,0 +1,13 @@
+using System;
+
+namespace MiniFeedOptions
+{
+    internal class Program
+    {
+        [STAThread]
+        static void Main(string[] args)
+        {
+            MiniFeedBHO.MiniFeed.ShowOptions();
+        }
+    }
+}
