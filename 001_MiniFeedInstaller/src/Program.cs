@@ -40,6 +40,7 @@ namespace MiniFeedInstaller
             ie_key.SetValue("Exec", exec, Microsoft.Win32.RegistryValueKind.String);
             ie_key.SetValue("CLSID", "{1FBA04EE-3024-11d2-8F1F-0000F87ABD16}", Microsoft.Win32.RegistryValueKind.String);
             ie_key.SetValue("MenuText", "MiniFeed Helper", Microsoft.Win32.RegistryValueKind.String);
+            ie_key.Close();
             var pub = new Publish();
             pub.RegisterAssembly(dll);
             Console.WriteLine("Done.");
@@ -54,6 +55,7 @@ namespace MiniFeedInstaller
 
             var ie_key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Internet Explorer\Extensions");
             ie_key.DeleteSubKey(guid, false);
+            ie_key.Close();
 
             var pub = new Publish();
             pub.UnRegisterAssembly(dll);

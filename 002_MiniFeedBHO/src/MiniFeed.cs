@@ -111,7 +111,7 @@ namespace MiniFeedBHO
                                 {
                                     IHTMLElement idHeading = (IHTMLElement)heading.item(i, i);
 
-                                    if (regexMyProfile.IsMatch(idHeading.innerText))
+                                    if ((idHeading.innerText != null) && regexMyProfile.IsMatch(idHeading.innerText))
                                     {
                                         isMyProfile = true;
                                     }
@@ -193,8 +193,6 @@ namespace MiniFeedBHO
 			catch(Exception eX)
 			{
                 MessageBox.Show(eX.ToString());
-				Release();
-			    System.Runtime.InteropServices.Marshal.ThrowExceptionForHR(E_FAIL);
 			}
         }
 
@@ -233,7 +231,7 @@ namespace MiniFeedBHO
                         {
                             int id;
 
-                            if (Int32.TryParse(this.reGetPostType.Match(child.innerHTML).Groups[1].Value, out id))
+                            if ((child.innerHTML != null) && Int32.TryParse(this.reGetPostType.Match(child.innerHTML).Groups[1].Value, out id))
                             {
                                 if ((id > 0) && (id <= 12))
                                 {
@@ -366,11 +364,11 @@ namespace MiniFeedBHO
                 System.Runtime.InteropServices.Marshal.QueryInterface(ptrSite, ref riid, out punk);
 
                 System.Runtime.InteropServices.Marshal.Release(ptrSite);
-                System.Runtime.InteropServices.Marshal.Release(ptrSite);
 
                 if (!punk.Equals(IntPtr.Zero))
                 {
-                	site = punk;
+                	site = System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(punk);
+                	System.Runtime.InteropServices.Marshal.Release(punk);
                 }
                 else
                 {
@@ -396,6 +394,8 @@ namespace MiniFeedBHO
 
             if (m_pDWebBrowserEvents2 != null)
             {
+                m_pDWebBrowserEvents2.DocumentComplete -= this.DocumentComplete;
+                m_pDWebBrowserEvents2.OnQuit -= this.OnQuit;
                 System.Runtime.InteropServices.Marshal.ReleaseComObject(m_pDWebBrowserEvents2);
                 m_pDWebBrowserEvents2 = null;
 			}
@@ -406,6 +406,8 @@ namespace MiniFeedBHO
         {
             RegistryKey rk = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Browser Helper Objects");
             RegistryKey rk1 = rk.CreateSubKey(guid);
+            rk1.Close();
+            rk.Close();
         }
 
         [System.Runtime.InteropServices.ComUnregisterFunction]
@@ -413,6 +415,7 @@ namespace MiniFeedBHO
         {
             RegistryKey rk = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Browser Helper Objects");
             rk.DeleteSubKey(guid, false);
+            rk.Close();
         }
 
         public void LoadOptionsData()
@@ -438,6 +441,7 @@ namespace MiniFeedBHO
 
                 this.blankAllNewsFeed = this.RegRead(rk, "HideNewsFeed", false);
                 this.hideOtherMiniFeeds = this.RegRead(rk, "HideMiniFeeds", false);
+                rk.Close();
             }
             catch (Exception)
             {
@@ -485,6 +489,7 @@ namespace MiniFeedBHO
 
                 rk.SetValue("HideNewsFeed", this.blankAllNewsFeed, RegistryValueKind.DWord);
                 rk.SetValue("HideMiniFeeds", this.hideOtherMiniFeeds, RegistryValueKind.DWord);                  
+                rk.Close();
             }
             catch
             {}

@@ -12,6 +12,7 @@ namespace MiniFeedBHO
         object GetSite([In] ref Guid riid);
     }
 
+    [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("B722BCCB-4E68-101B-A2BC-00AA00404770")]
     public interface IOleCommandTarget
     {
         void QueryStatus([In, MarshalAs(UnmanagedType.LPStruct)] Guid pguidCmdGroup, [In] uint cCmds, [In, Out] ref OLECMD prgCmds, [In, Out] IntPtr pCmdText);
