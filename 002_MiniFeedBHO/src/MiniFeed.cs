@@ -111,7 +111,7 @@ namespace MiniFeedBHO
                                 {
                                     IHTMLElement idHeading = (IHTMLElement)heading.item(i, i);
 
-                                    if ((idHeading.innerText != null) && regexMyProfile.IsMatch(idHeading.innerText))
+                                    if (regexMyProfile.IsMatch(idHeading.innerText ?? String.Empty))
                                     {
                                         isMyProfile = true;
                                     }
@@ -231,7 +231,7 @@ namespace MiniFeedBHO
                         {
                             int id;
 
-                            if ((child.innerHTML != null) && Int32.TryParse(this.reGetPostType.Match(child.innerHTML).Groups[1].Value, out id))
+                            if (Int32.TryParse(this.reGetPostType.Match(child.innerHTML ?? String.Empty).Groups[1].Value, out id))
                             {
                                 if ((id > 0) && (id <= 12))
                                 {
