@@ -103,25 +103,25 @@ namespace MiniFeedBHO
                         if (regexProfileUrl.IsMatch(docURL))
                         {
                             bool isMyProfile = false;
-                            IHTMLElementCollection heading = doc.getElementsByTagName("h1");
+                            IHTMLElementCollection headings = doc.getElementsByTagName("h1");
 
-                            if (heading != null)
+                            if (headings != null)
                             {
-                                for (int i = 0; i < heading.length; i++)
+                                for (int i = 0; i < headings.length; i++)
                                 {
-                                    IHTMLElement idHeading = (IHTMLElement)heading.item(i, i);
+                                    IHTMLElement heading = (IHTMLElement)headings.item(i, i);
 
-                                    if (regexMyProfile.IsMatch(idHeading.innerText ?? String.Empty))
+                                    if (regexMyProfile.IsMatch(heading.innerText ?? String.Empty))
                                     {
                                         isMyProfile = true;
                                     }
 
-                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(idHeading);
-                                    idHeading = null;
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(heading);
+                                    heading = null;
                                 }
 
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(heading);
-                                heading = null;
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(headings);
+                                headings = null;
                             }
 
                             if (isMyProfile && this.clearMiniFeedEntries)
@@ -198,7 +198,7 @@ namespace MiniFeedBHO
 
         private void FilterNewsFeed(IHTMLDocument3 doc)
         { 
-            List<IHTMLElement> toHide = new List<IHTMLElement>();
+            List<IHTMLElement> feedItems = new List<IHTMLElement>();
             IHTMLElementCollection divs = doc.getElementsByTagName("div");
 
             if (divs != null)
@@ -209,7 +209,7 @@ namespace MiniFeedBHO
 
                     if ((div.className != null) && (div.className.Contains("feed_item")) )
                     {
-                        toHide.Add(div);
+                        feedItems.Add(div);
                     }
 
                     div = null;
@@ -218,7 +218,7 @@ namespace MiniFeedBHO
                 System.Runtime.InteropServices.Marshal.ReleaseComObject(divs);
                 divs = null;
 
-                foreach (IHTMLElement div in toHide)
+                foreach (IHTMLElement div in feedItems)
                 {
                     IHTMLElementCollection children = (IHTMLElementCollection)div.children;
                     int postType = 0;
