@@ -221,7 +221,7 @@ namespace MiniFeedBHO
                 foreach (IHTMLElement div in feedItems)
                 {
                     IHTMLElementCollection children = (IHTMLElementCollection)div.children;
-                    int postType = 0;
+                    int postType = (int)PostType.Unknown;
 
                     for (int i = 0; i < children.length; i++)
                     {
@@ -233,7 +233,7 @@ namespace MiniFeedBHO
 
                             if (Int32.TryParse(this.reGetPostType.Match(child.innerHTML ?? String.Empty).Groups[1].Value, out id))
                             {
-                                if ((id > 0) && (id <= 12))
+                                if ((id > (int)PostType.Unknown) && (id <= (int)PostType.Tagging))
                                 {
                                     postType = id;
                                     break;
