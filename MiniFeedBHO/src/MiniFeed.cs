@@ -152,13 +152,11 @@ namespace MiniFeedBHO
 
                                     if (matches.Count > 0)
                                     {
-                                        string lang = "JavaScript";
-
                                         foreach (string match in matches)
                                         {
                                             try
                                             {
-                                                ((IHTMLDocument2)doc).parentWindow.execScript("minifeed_hide_click('" + match + "');", lang);
+                                                ((IHTMLDocument2)doc).parentWindow.execScript("minifeed_hide_click('" + match + "');", "JavaScript");
                                             }
                                             catch (Exception error)
                                             {

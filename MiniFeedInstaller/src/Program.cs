@@ -50,7 +50,6 @@ namespace MiniFeedInstaller
         {
             Console.WriteLine("Uninstalling...");
             var dir = System.IO.Path.GetDirectoryName(typeof(Program).Assembly.Location);
-            var exec = System.IO.Path.Combine(dir, "MiniFeedOptions.exe");
             var dll = System.IO.Path.Combine(dir, "MiniFeedBHO.dll");
 
             var ie_key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Internet Explorer\Extensions");
